@@ -599,9 +599,9 @@ namespace Swiss
                         return (T)(Object)ReadDateTime(aSection, aKey, (DateTime)(Object)aDefaultValue);
 
                 case "Color":
-                    // Color is stored by its ToString text, which looks like "Color [Red]".
-                    // Color.FromName of that text does not give back the named colour.
-                    return (T)(Object)Color.FromName(ReadString(aSection, aKey, aDefaultValue.ToString()));
+                    // Color is stored by its Name, such as "Red", which Color.FromName turns back
+                    // into the named colour.
+                    return (T)(Object)Color.FromName(ReadString(aSection, aKey, ((Color)(Object)aDefaultValue).Name));
 
                 case "Byte[]":
                     Byte[] byteArray = (Byte[])(Object)aDefaultValue;
@@ -1352,7 +1352,7 @@ namespace Swiss
                     break;
 
                 case "Color":
-                    WriteString(aSection, aKey, ((Color)(Object)aValue).ToString(), aComment);
+                    WriteString(aSection, aKey, ((Color)(Object)aValue).Name, aComment);
                     break;
 
                 case "Byte[]":
