@@ -1054,7 +1054,7 @@ namespace Swiss
 
             foreach (IniFileLine ifl in this)
             {
-                if (ifl.Section.Equals(aSection) && ifl.Value.Trim().Length != 0) aCollection.Add(ifl.Value);
+                if (ifl.Section.Equals(aSection) && !String.IsNullOrWhiteSpace(ifl.Value)) aCollection.Add(ifl.Value);
             }
             return aCollection;
         }
