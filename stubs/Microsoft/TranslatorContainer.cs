@@ -27,11 +27,12 @@ namespace Microsoft
         }
 
         /// <summary>
-        /// An OData string literal: the text in single quotes, its own quotes doubled.
+        /// An OData string literal for a query option: the text in single quotes, its own quotes
+        /// doubled, escaped for the URI.
         /// </summary>
         private static string Literal(string value)
         {
-            return $"'{value.Replace("'", "''")}'";
+            return $"'{Uri.EscapeDataString(value.Replace("'", "''"))}'";
         }
     }
 
