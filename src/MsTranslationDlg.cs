@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Data.Services.Client;
 using System.Diagnostics;
 using System.Drawing;
@@ -25,7 +26,9 @@ namespace Swiss
     {
         #region Constructors
 
-        private static Uri serviceRootUri = new Uri("https://api.datamarket.azure.com/Bing/MicrosoftTranslator/");
+        // The program's .config can point the dialog at another service through the appSettings
+        // entry TranslatorServiceRoot.
+        private static Uri serviceRootUri = new Uri(ConfigurationManager.AppSettings["TranslatorServiceRoot"] ?? "https://api.datamarket.azure.com/Bing/MicrosoftTranslator/");
 
         public MsTranslationDlg()
         {
@@ -33,11 +36,12 @@ namespace Swiss
 
             #region Account Key
 
-            // Without an assigned key, a DummyAccountKey is installed and the language list is not
-            // fetched here.
+            // Without an assigned key, a DummyAccountKey is installed and the language list is left
+            // empty rather than fetched.
             if ( AccountKey == null )
             {
                 AccountKey = new DummyAccountKey();
+                AvailableLanguages = new Dictionary<string, string>();
             }
             else
             {
