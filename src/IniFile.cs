@@ -2096,12 +2096,12 @@ namespace Swiss
                                             {
                                                 if (sVersion.Equals(subsubKey.GetValue("DisplayVersion")))
                                                 {
-                                                    Debug.Print("Install Guid detected, {2}.", guid, sName, subkey.Equals(publicSid) ? "Public Install" : "Per User Install");
+                                                    Debug.Print("Install Guid detected, {2}.", guid, sName, subkey.Equals(publicSid, StringComparison.OrdinalIgnoreCase) ? "Public Install" : "Per User Install");
                                                     // This returns on the first entry that matches name,
                                                     // version and GUID. The answer depends on which user
                                                     // subkey is enumerated first when the same product
                                                     // is installed both shared and per-user.
-                                                    return subkey.Equals(publicSid);
+                                                    return subkey.Equals(publicSid, StringComparison.OrdinalIgnoreCase);
                                                 }
                                             }
 
