@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Swiss.Tests
@@ -338,6 +342,44 @@ namespace Swiss.Tests
             string caption = "[appname] settings";
             IniFile.AdjustCaption(ref caption);
             Assert.Equal($"{title} settings", caption);
+        }
+
+        [Fact]
+        public void PublicInstallComesFromTheInstallerEntryOfTheExecutable()
+        {
+            string exe = Application.ExecutablePath;
+            FileVersionInfo info = FileVersionInfo.GetVersionInfo(exe);
+            string version = $"{info.ProductMajorPart}.{info.ProductMinorPart}.{info.ProductBuildPart}";
+            Guid guid = new Guid(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(version)));
+            string product = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products\SwissTest";
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(product + @"\InstallProperties"))
+            {
+                key.SetValue("DisplayName", info.ProductName);
+                key.SetValue("DisplayVersion", version);
+                key.SetValue("UninstallString", $"MsiExec.exe /X{{{guid.ToString().ToUpper()}}}");
+            }
+            string directory = Environment.CurrentDirectory;
+            AppDomain domain = AppDomain.CreateDomain("Installed", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                // AppExe is a bare file name, found from the executable's folder.
+                Environment.CurrentDirectory = Path.GetDirectoryName(exe);
+                domain.DoCallBack(ReadPublicInstall);
+                Assert.True((bool)domain.GetData("PublicInstall"));
+                Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Path.GetDirectoryName((string)domain.GetData("AppData")));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = directory;
+                AppDomain.Unload(domain);
+                Registry.LocalMachine.DeleteSubKeyTree(product);
+            }
+        }
+
+        private static void ReadPublicInstall()
+        {
+            AppDomain.CurrentDomain.SetData("PublicInstall", IniFile.PublicInstall);
+            AppDomain.CurrentDomain.SetData("AppData", IniFile.AppData);
         }
 
         [Fact]
