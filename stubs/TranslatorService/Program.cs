@@ -4,6 +4,7 @@
 // "translates" a text by marking it with the target language's code.
 // Start: mono TranslatorService.exe http://127.0.0.1:8731/
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -85,7 +86,7 @@ namespace TranslatorService
         /// <summary>
         /// An Atom feed with one entry for each property, its id an absolute URI.
         /// </summary>
-        private static XElement Feed(Uri url, System.Collections.Generic.IEnumerable<XElement> properties)
+        private static XElement Feed(Uri url, IEnumerable<XElement> properties)
         {
             string updated = DateTime.UtcNow.ToString("o");
             return new XElement(Atom + "feed",
