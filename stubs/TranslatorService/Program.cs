@@ -78,7 +78,7 @@ namespace TranslatorService
             }
 
             Console.WriteLine($"{operation}: {url.Query}");
-            byte[] body = Encoding.UTF8.GetBytes(new XDocument(new XDeclaration("1.0", "utf-8", null), feed).ToString());
+            byte[] body = Encoding.UTF8.GetBytes(feed.ToString());
             context.Response.ContentType = "application/atom+xml;charset=utf-8";
             context.Response.OutputStream.Write(body, 0, body.Length);
         }
