@@ -1196,10 +1196,10 @@ namespace Swiss
         public void Rename(string aFileName)
         {
             // The old name is captured before SaveToFile changes FileName. The old file is deleted
-            // only after the new one has been written.
+            // only after the new one has been written, and only when it is another file.
             string sFileName = FileName;
             SaveToFile(aFileName);
-            if (File.Exists(sFileName)) File.Delete(sFileName);
+            if (File.Exists(sFileName) && !sFileName.Equals(FileName, StringComparison.OrdinalIgnoreCase)) File.Delete(sFileName);
         }
 
         /// <summary>
