@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 //Class References
 using System.Collections;
 using System.Collections.Specialized;
@@ -2144,13 +2145,15 @@ namespace Swiss
                         string item = sr.ReadLine().Trim();
 
                         string comment = "";
-                        // Everything after the first ';' is taken as the comment, even when the
-                        // ';' sits inside a value. For example, "Path=a;b" is read as value "a"
-                        // with comment "b". Setting IgnoreComment keeps the whole line as data.
-                        if (!IgnoreComment && item.Contains(";")) //check comments break (IgnoreComments is settable public field)
+                        // A comment starts at the first ';' that begins the line or follows
+                        // whitespace, as _GetText writes it. A ';' inside a value stays, so
+                        // "Path=a;b" is read as value "a;b" and "Name=x ;note" as value "x" with
+                        // comment "note". Setting IgnoreComment keeps the whole line as data.
+                        Match commentBreak = Regex.Match(item, @"(^|\s);");
+                        if (!IgnoreComment && commentBreak.Success) //check comments break (IgnoreComments is settable public field)
                         {
-                            comment = item.Substring(item.IndexOf(";") + 1).Trim();
-                            item = item.Substring(0, item.IndexOf(";")).Trim();
+                            comment = item.Substring(commentBreak.Index + commentBreak.Length).Trim();
+                            item = item.Substring(0, commentBreak.Index).Trim();
                         }
                         // A line holding only a comment becomes a line with an empty key under the
                         // current section. Comments that appear before the first section header
