@@ -2062,9 +2062,9 @@ namespace Swiss
 #pragma warning restore CA1416 // This call site is reachable on all platforms. 'Registry.LocalMachine' is unsupported on: 'ios', 'maccatalyst', 'tvos'
 
             //must find a matching executable to continue
-            if (File.Exists(AppExe))
+            if (File.Exists(Path.Combine(AppDir, AppExe)))
             {
-                FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(AppExe);
+                FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(Path.Combine(AppDir, AppExe));
 
                 //get the guid from the product version
                 Guid md5Guid = _Md5Guid($"{fvi.ProductMajorPart}.{fvi.ProductMinorPart}.{fvi.ProductBuildPart}");
