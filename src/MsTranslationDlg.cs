@@ -615,7 +615,7 @@ namespace Swiss
                     continue;
                 }
                 string Key = fi.Name;
-                string Value = fi.GetValue(Translation).ToString();
+                string Value = fi.GetValue(Translation)?.ToString();
                 AddTranslationItem(Key, Value, GroupName);
             }
             for ( int i = 0; i < Translation.GetType().GetProperties().Length; i++ )
@@ -632,7 +632,7 @@ namespace Swiss
                     continue;
                 }
                 string Key = pi.Name;
-                string Value = pi.GetValue(Translation, null).ToString();
+                string Value = pi.GetValue(Translation, null)?.ToString();
                 AddTranslationItem(Key, Value, GroupName);
             }
 
