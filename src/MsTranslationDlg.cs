@@ -927,7 +927,8 @@ namespace Swiss
 
         private void UseBtn_Click(object sender, EventArgs e)
         {
-            UseLanguageCode = ((LanguageComboBoxItem) languageSelector.SelectedItem).Value;
+            // With no language selected, the active language shown in the view is used.
+            UseLanguageCode = ((LanguageComboBoxItem) languageSelector.SelectedItem)?.Value ?? ActiveLanguage;
             // The button stays disabled until another language is selected.
             UseBtn.Enabled = false;
         }
