@@ -1965,7 +1965,7 @@ namespace Swiss
 
             // Edits in the grid are written back through WriteString using the category as
             // section. With AutoUpdate on, every single change saves the whole file.
-            WriteString(e.Property.Category, e.Property.Name, e.Value.ToString(), e.Property.Description);
+            WriteString(e.Property.Category, e.Property.Name, e.Value?.ToString(), e.Property.Description);
             if (AutoUpdate) UpdateFile();
         }
 
