@@ -793,7 +793,7 @@ namespace Swiss
             int count = ReadInteger(aSection, $"{aKey}.Count", 0);
             for (int i = 1; i <= count; i++)
                 aDictionary.Add(Read<T>(aSection, $"{aKey}_{i.ToString("000")}.Key", default(T)),
-                                aParse(ReadString(aSection, $"{aKey}_{i.ToString("000")}.Value", default(U).ToString())));
+                                aParse(ReadString(aSection, $"{aKey}_{i.ToString("000")}.Value", default(U)?.ToString())));
             return aDictionary;
         }
 
