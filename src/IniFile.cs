@@ -581,10 +581,11 @@ namespace Swiss
                 case "UInt32":
                 case "Int64":
                 case "UInt64":
-                    // Integer types are parsed with the type's own Parse(string) through
-                    // reflection. A malformed or out-of-range value throws instead of returning
-                    // the default.
-                    return (T)TType.GetMethod("Parse", new[] { typeof(String) }).Invoke(null, new object[] { ReadString(aSection, aKey, aDefaultValue.ToString()) });
+                    // Integer types are parsed with the type's own TryParse(string, out) through
+                    // reflection. A malformed or out-of-range value returns the default, as the
+                    // other readers do.
+                    object[] parseArgs = { ReadString(aSection, aKey, aDefaultValue.ToString()), null };
+                    return (bool)TType.GetMethod("TryParse", new[] { typeof(String), TType.MakeByRefType() }).Invoke(null, parseArgs) ? (T)parseArgs[1] : aDefaultValue;
 
                 //Set Date, time, or datetime specific
                 case "DateTime":
