@@ -103,12 +103,14 @@ namespace Swiss.Tests
         }
 
         [Fact]
-        public void ByteOutOfRangeGivesTheDefaultAndIsNotRewritten()
+        public void IntegerOutOfRangeOrMalformedGivesTheDefaultAndIsNotRewritten()
         {
             IniFile ini = Load(Sample);
             ini.AutoWrite = true;
 
             Assert.Equal((byte)9, ini.ReadByte("Numbers", "Byte", 9));
+            Assert.Equal((byte)9, ini.Read<byte>("Numbers", "Byte", 9));
+            Assert.Equal(3, ini.Read("Main", "Name", 3));
             Assert.Equal("300", ini.ReadString("Numbers", "Byte", ""));
         }
 
@@ -159,6 +161,8 @@ namespace Swiss.Tests
             Assert.Equal("1, 2, 3", ini.ReadString("When", "List", ""));
             Assert.Equal(dictionary, ini.ReadDictionary<string, int>("When", "Dict"));
             Assert.Equal(dictionary, ini.ReadDictionary<string, int>("When", "Dict", int.Parse));
+            ini.WriteDictionary("When", "Names", new Dictionary<string, string> { { "a", "x" } });
+            Assert.Equal("x", ini.ReadDictionary<string, string>("When", "Names", s => s)["a"]);
         }
 
         [Fact]
@@ -196,16 +200,20 @@ namespace Swiss.Tests
             string fileName = ini.FileName;
 
             ini.WriteInteger("Numbers", "Int", 43);
+            ini.WriteString("Main", "Path", "a;b");
             Assert.True(ini.Dirty);
             ini.UpdateFile();
             Assert.False(ini.Dirty);
             Assert.Equal(43, new IniFile(fileName).ReadInteger("Numbers", "Int", 0));
+            Assert.Equal("a;b", new IniFile(fileName).ReadString("Main", "Path", ""));
 
             string renamed = Path.Combine(folder, "renamed.ini");
             ini.Rename(renamed);
             Assert.False(File.Exists(fileName));
             Assert.Equal(ini.Text, File.ReadAllText(renamed));
             Assert.Equal(renamed, ini.FileName);
+            ini.Rename(renamed);
+            Assert.Equal(ini.Text, File.ReadAllText(renamed));
 
             ini.Dispose();
             Assert.Equal(0, ini.Count);
@@ -315,11 +323,14 @@ namespace Swiss.Tests
                 Assert.Equal("Swiss", name.GetValue(grid.SelectedObject));
 
                 name.SetValue(grid.SelectedObject, "Knife");
+                Assert.Equal("Knife", ini.ReadString("Main", "Name", ""));
+                Assert.Equal("the name", ini.ReadComment("Main", "Name"));
+                Assert.Equal("Knife", new IniFile(ini.FileName).ReadString("Main", "Name", ""));
+
+                name.SetValue(grid.SelectedObject, null);
             }
 
-            Assert.Equal("Knife", ini.ReadString("Main", "Name", ""));
-            Assert.Equal("the name", ini.ReadComment("Main", "Name"));
-            Assert.Equal("Knife", new IniFile(ini.FileName).ReadString("Main", "Name", ""));
+            Assert.Equal("", new IniFile(ini.FileName).ReadString("Main", "Name", "none"));
         }
 
         [Fact]
@@ -362,8 +373,7 @@ namespace Swiss.Tests
             AppDomain domain = AppDomain.CreateDomain("Installed", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                // AppExe is a bare file name, found from the executable's folder.
-                Environment.CurrentDirectory = Path.GetDirectoryName(exe);
+                Environment.CurrentDirectory = folder;
                 domain.DoCallBack(ReadPublicInstall);
                 Assert.True((bool)domain.GetData("PublicInstall"));
                 Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Path.GetDirectoryName((string)domain.GetData("AppData")));

@@ -252,11 +252,14 @@ namespace Swiss.Tests
         {
             MsTranslationDlg.AccountKey = null;
 
-            Execute(new Texts(), "de", dialog =>
+            Execute(new Texts { Title = null }, "de", dialog =>
             {
                 ContextMenuStrip menu = Find<ListView>(dialog, "TranslationView").ContextMenuStrip;
                 Assert.Empty(Find<ComboBox>(dialog, "languageSelector").Items);
                 Assert.Equal("none", Find<Label>(dialog, "label1").Text);
+                Assert.Equal("", Row(dialog, "Title").SubItems[1].Text);
+                Find<Button>(dialog, "UseBtn").PerformClick();
+                Assert.Equal("de", MsTranslationDlg.UseLanguageCode);
                 Row(dialog, "Close").Selected = true;
                 Raise(menu, "OnOpening", new CancelEventArgs());
                 Assert.False(menu.Items["proposeAllToolStripMenuItem"].Enabled);
