@@ -394,15 +394,16 @@ namespace Swiss
             // TranslateMember.
             if ( File.Exists(resourceFileName) )
             {
-                ResourceReader reader = new ResourceReader(resourceFileName);
-                System.Collections.IDictionaryEnumerator enumerator = reader.GetEnumerator();
-
-                while ( enumerator.MoveNext() )
+                using ( ResourceReader reader = new ResourceReader(resourceFileName) )
                 {
-                    string Key = ( string ) enumerator.Key;
-                    f.TranslateMember(Key, ( string ) enumerator.Value);
+                    System.Collections.IDictionaryEnumerator enumerator = reader.GetEnumerator();
+
+                    while ( enumerator.MoveNext() )
+                    {
+                        string Key = ( string ) enumerator.Key;
+                        f.TranslateMember(Key, ( string ) enumerator.Value);
+                    }
                 }
-                reader.Close();
             }
             else
             {
