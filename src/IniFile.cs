@@ -2034,7 +2034,7 @@ namespace Swiss
                     if (ifl.Key.Length == 0)
                     {
                         if (ifl.Value.Length != 0) sw.WriteLine($";Value only Line with Comment: '{ifl.Value}' ;{ifl.Comment}");
-                        else sw.WriteLine($"{ifl.Key}{(RawSections.Contains(ifl.Section) ? " " : "=")}{" ".PadRight(Math.Max(CommentPadding - ifl.Key.Length - 2, 0))};{ifl.Comment}");
+                        else sw.WriteLine($"{ifl.Key} {" ".PadRight(Math.Max(CommentPadding - ifl.Key.Length - 2, 0))};{ifl.Comment}");
                     }
                     else
                     {
