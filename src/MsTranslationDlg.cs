@@ -439,6 +439,8 @@ namespace Swiss
             {
                 AvailableLanguages.Clear();
             }
+            // Without an assigned key the list stays empty, as in the dialog.
+            if ( AccountKey == null ) return;
             TranslatorContainer client = new TranslatorContainer(serviceRootUri);
             // The account key is sent as both the user name and the password.
             client.Credentials = new NetworkCredential(AccountKey.Key, AccountKey.Key);

@@ -265,6 +265,10 @@ namespace Swiss.Tests
                 Assert.False(menu.Items["proposeAllToolStripMenuItem"].Enabled);
                 dialog.Close();
             });
+
+            MsTranslationDlg.AccountKey = null;
+            WriteResource("fr", "Title", "Paramètres");
+            Assert.Equal(new Dictionary<string, string> { { "fr", "fr" } }, MsTranslationDlg.TranslatedLanguages);
         }
     }
 }
