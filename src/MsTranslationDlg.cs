@@ -157,9 +157,17 @@ namespace Swiss
             SetLanguage(TranslateTo);
             LoadTranslation(TranslateTo);
             UseLanguageCode = ActiveLanguage;
-            // GetCultureInfoByIetfLanguageTag throws for a tag the framework does not know.
-            Translation.CurrentCultureInfo = CultureInfo.GetCultureInfoByIetfLanguageTag(TranslateTo);
-            if ( !Translation.CurrentCultureInfo.IsNeutralCulture )
+            // A tag the framework does not know, which the service may still list, leaves no
+            // culture set.
+            try
+            {
+                Translation.CurrentCultureInfo = CultureInfo.GetCultureInfoByIetfLanguageTag(TranslateTo);
+            }
+            catch ( CultureNotFoundException )
+            {
+                Translation.CurrentCultureInfo = null;
+            }
+            if ( Translation.CurrentCultureInfo?.IsNeutralCulture == false )
             {
                 // RegionInfo is only built for specific cultures; a neutral culture has no region,
                 // and RegionInfo rejects it.

@@ -219,6 +219,13 @@ namespace Swiss.Tests
 
             Assert.Equal("fr", MsTranslationDlg.UseLanguageCode);
             Assert.Equal(new Dictionary<string, string> { { "fr", "French" } }, MsTranslationDlg.TranslatedLanguages);
+
+            // A listed language whose tag the framework does not know.
+            Execute(new Texts(), "tlh", dialog =>
+            {
+                Assert.Equal("tlh", Find<ComboBox>(dialog, "languageSelector").SelectedItem.ToString());
+                dialog.Close();
+            });
         }
 
         [Fact]
