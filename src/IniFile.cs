@@ -562,9 +562,9 @@ namespace Swiss
         public T Read<T>(String aSection, String aKey, T aDefaultValue)
         {
             Type TType = typeof(T); //used for switch value
-            string Combo = TType.Name;
+            string sTypeName = TType.Name;
 
-            switch (Combo)
+            switch (sTypeName)
             {
                 case "Double":
                     return (T)(Object)ReadDouble(aSection, aKey, (Double)(Object)aDefaultValue);
@@ -594,11 +594,11 @@ namespace Swiss
                     // means date; a day of zero (1 January of year 1) means time; anything else
                     // means date-time. Midnight on 1 January of year 1 counts as a date.
                     if (aDateTimeDefaultValue.Date.Ticks == aDateTimeDefaultValue.Ticks)     //if it is Date...
-                        return (T)(Object)ReadDate(aSection, aKey, (DateTime)(Object)aDefaultValue);
+                        return (T)(Object)ReadDate(aSection, aKey, aDateTimeDefaultValue);
                     else if (aDateTimeDefaultValue.Date.Ticks == 0)       //if it is Time...
-                        return (T)(Object)ReadTime(aSection, aKey, (DateTime)(Object)aDefaultValue);
+                        return (T)(Object)ReadTime(aSection, aKey, aDateTimeDefaultValue);
                     else                                              //if it is DateTime
-                        return (T)(Object)ReadDateTime(aSection, aKey, (DateTime)(Object)aDefaultValue);
+                        return (T)(Object)ReadDateTime(aSection, aKey, aDateTimeDefaultValue);
 
                 case "Color":
                     // Color is stored by its Name, such as "Red", which Color.FromName turns back
@@ -607,17 +607,17 @@ namespace Swiss
 
                 case "Byte[]":
                     Byte[] byteArray = (Byte[])(Object)aDefaultValue;
-                    Byte bchk = ReadStruct(aSection, aKey, ref byteArray);
+                    ReadStruct(aSection, aKey, ref byteArray);
                     return (T)(Object)byteArray;
 
                 case "UInt16[]":
                     UInt16[] UInt16Array = (UInt16[])(Object)aDefaultValue;
-                    Byte ushchk = ReadStruct(aSection, aKey, ref UInt16Array);
+                    ReadStruct(aSection, aKey, ref UInt16Array);
                     return (T)(Object)UInt16Array;
 
                 case "UInt32[]":
                     UInt32[] UInt32Array = (UInt32[])(Object)aDefaultValue;
-                    Byte uichk = ReadStruct(aSection, aKey, ref UInt32Array);
+                    ReadStruct(aSection, aKey, ref UInt32Array);
                     return (T)(Object)UInt32Array;
 
                 default:
@@ -959,26 +959,26 @@ namespace Swiss
                 case "DateTime":
                     DateTime aDateTimeDefaultObject = (DateTime)aDefaultValue;
                     if (aDateTimeDefaultObject.Date.Ticks == aDateTimeDefaultObject.Ticks)     //if it is Date..
-                        return ReadDate(aSection, aKey, (DateTime)aDefaultValue);
+                        return ReadDate(aSection, aKey, aDateTimeDefaultObject);
                     else if (aDateTimeDefaultObject.Date.Ticks == 0)       //if it is Time...
-                        return ReadTime(aSection, aKey, (DateTime)aDefaultValue);
+                        return ReadTime(aSection, aKey, aDateTimeDefaultObject);
                     else                                              //if it is DateTime
-                        return ReadDateTime(aSection, aKey, (DateTime)aDefaultValue);
+                        return ReadDateTime(aSection, aKey, aDateTimeDefaultObject);
 
                 case "Byte[]":
 
                     Byte[] byteArray = (Byte[])aDefaultValue;
-                    Byte bchk = ReadStruct(aSection, aKey, ref byteArray);
+                    ReadStruct(aSection, aKey, ref byteArray);
                     return byteArray;
 
                 case "UInt16[]":
                     UInt16[] UInt16Array = (UInt16[])aDefaultValue;
-                    Byte ushchk = ReadStruct(aSection, aKey, ref UInt16Array);
+                    ReadStruct(aSection, aKey, ref UInt16Array);
                     return UInt16Array;
 
                 case "UInt32[]":
                     UInt32[] UInt32Array = (UInt32[])aDefaultValue;
-                    Byte uichk = ReadStruct(aSection, aKey, ref UInt32Array);
+                    ReadStruct(aSection, aKey, ref UInt32Array);
                     return UInt32Array;
 
                 default:
@@ -1317,9 +1317,9 @@ namespace Swiss
         public void Write<T>(string aSection, string aKey, T aValue, string aComment = "")
         {
             Type TType = typeof(T); //used for switch value
-            string Combo = TType.Name;
+            string sTypeName = TType.Name;
 
-            switch (Combo)
+            switch (sTypeName)
             {
                 case "Double":
                     WriteDouble(aSection, aKey, (Double)(Object)aValue, aComment);
@@ -1344,13 +1344,13 @@ namespace Swiss
 
                 //Set Date, time, or datetime specific
                 case "DateTime":
-                    DateTime aDateTimeDefaultValue = (DateTime)(object)aValue;
-                    if (aDateTimeDefaultValue.Date.Ticks == aDateTimeDefaultValue.Ticks)     //if it is Date...
-                        WriteDate(aSection, aKey, (DateTime)(Object)aValue, aComment);
-                    else if (aDateTimeDefaultValue.Date.Ticks == 0)       //if it is Time...
-                        WriteTime(aSection, aKey, (DateTime)(Object)aValue, aComment);
+                    DateTime aDateTimeValue = (DateTime)(object)aValue;
+                    if (aDateTimeValue.Date.Ticks == aDateTimeValue.Ticks)     //if it is Date...
+                        WriteDate(aSection, aKey, aDateTimeValue, aComment);
+                    else if (aDateTimeValue.Date.Ticks == 0)       //if it is Time...
+                        WriteTime(aSection, aKey, aDateTimeValue, aComment);
                     else                                              //if it is DateTime
-                        WriteDateTime(aSection, aKey, (DateTime)(Object)aValue, aComment);
+                        WriteDateTime(aSection, aKey, aDateTimeValue, aComment);
                     break;
 
                 case "Color":
@@ -1608,13 +1608,13 @@ namespace Swiss
 
                 //Set Date, time, or datetime specific
                 case "DateTime":
-                    DateTime aDateTimeDefaultObject = (DateTime)aValue;
-                    if (aDateTimeDefaultObject.Date.Ticks == aDateTimeDefaultObject.Ticks)     //if it is Date..
-                        WriteDate(aSection, aKey, (DateTime)aValue, aComment);
-                    else if (aDateTimeDefaultObject.Date.Ticks == 0)       //if it is Time...
-                        WriteTime(aSection, aKey, (DateTime)aValue, aComment);
+                    DateTime aDateTimeValue = (DateTime)aValue;
+                    if (aDateTimeValue.Date.Ticks == aDateTimeValue.Ticks)     //if it is Date..
+                        WriteDate(aSection, aKey, aDateTimeValue, aComment);
+                    else if (aDateTimeValue.Date.Ticks == 0)       //if it is Time...
+                        WriteTime(aSection, aKey, aDateTimeValue, aComment);
                     else                                              //if it is DateTime
-                        WriteDateTime(aSection, aKey, (DateTime)aValue, aComment);
+                        WriteDateTime(aSection, aKey, aDateTimeValue, aComment);
                     break;
 
 
