@@ -1428,7 +1428,7 @@ namespace Swiss
             // Date and DateTime values are written with the current culture's format.
             // DateTime.TryParse in the readers uses the same culture, so a file read under a
             // different culture can fail to parse and fall back to the default.
-            WriteString(aSection, aKey, $"{aValue.Date.ToString()}", aComment);
+            WriteString(aSection, aKey, aValue.Date.ToString(), aComment);
         }
 
         /// <summary>
@@ -1441,7 +1441,7 @@ namespace Swiss
         [IsTested]
         public void WriteDateTime(String aSection, String aKey, DateTime aValue, String aComment = "")
         {
-            WriteString(aSection, aKey, $"{aValue.ToString()}", aComment);
+            WriteString(aSection, aKey, aValue.ToString(), aComment);
         }
 
         /// <summary>
@@ -1561,7 +1561,7 @@ namespace Swiss
             // Items that contain the delimiter, or that are blank, do not round-trip through
             // ReadList.
             string sValue = string.Join(aDelimiter + " ", aValue.ToArray()); //Changed to Array
-            WriteString(aSection, aKey, $"{sValue}");
+            WriteString(aSection, aKey, sValue);
         }
 
         /// <summary>
@@ -1767,7 +1767,7 @@ namespace Swiss
         {
             // The time is written as a TimeSpan string such as "13:45:00". DateTime.TryParse reads
             // that back as today's date with that time, and ReadTime then drops the date.
-            WriteString(aSection, aKey, $"{aValue.TimeOfDay.ToString()}", aComment);
+            WriteString(aSection, aKey, aValue.TimeOfDay.ToString(), aComment);
 
         }
 
@@ -2073,12 +2073,12 @@ namespace Swiss
                 // This is the braced, upper-case form of the GUID, so a plain Contains test
                 // against UninstallString can find it. A lower-case or unbraced form would never
                 // match.
-                string guid = $"{{{$"{md5Guid.ToString().ToUpper()}"}}}";
+                string guid = $"{{{md5Guid.ToString().ToUpper()}}}";
 
                 string sName = fvi.ProductName;
                 string sVersion = $"{fvi.ProductMajorPart}.{fvi.ProductMinorPart}.{fvi.ProductBuildPart}";
 
-                System.Diagnostics.Debug.Print("Searching for Install Guid: {0} ({1} v{2})", guid, sName, sVersion);
+                Debug.Print("Searching for Install Guid: {0} ({1} v{2})", guid, sName, sVersion);
 
                 if (key != null)
                     foreach (string subkey in key.GetSubKeyNames())
@@ -2175,14 +2175,14 @@ namespace Swiss
                             // Only the first '=' splits key from value, so "a=b=c" gives key "a"
                             // and value "b=c".
                             string key = item.Substring(0, item.IndexOf("="));
-                            string value2 = item.Substring(item.IndexOf("=") + 1);
-                            // The test here is on the whole input text, not on value2. Because the
-                            // file is not empty at this point, the value2 branch is the one taken
+                            string sValue = item.Substring(item.IndexOf("=") + 1);
+                            // The test here is on the whole input text, not on sValue. Because the
+                            // file is not empty at this point, the sValue branch is the one taken
                             // for any key line.
                             if (string.IsNullOrWhiteSpace(value))
                                 Add(new IniFileLine(section, key, null, comment));
                             else
-                                Add(new IniFileLine(section, key, value2, comment));
+                                Add(new IniFileLine(section, key, sValue, comment));
                         }
                         else if (item.Length != 0)
                         {
@@ -2255,16 +2255,10 @@ namespace Swiss
         {
             int IComparer.Compare(Object x, Object y)
             {
-                IniFileLine x1 = (IniFileLine)x;
-                IComparable xc = x1.Section;
-
-                IniFileLine y1 = (IniFileLine)y;
-                IComparable yx = y1.Section;
-
-                // The comparison is ordinal-culture string CompareTo on the section name only.
-                // List.Sort is unstable, so the order of keys within a section is not guaranteed
-                // to be kept.
-                return xc.CompareTo(yx);
+                // The comparison is the culture-sensitive string CompareTo on the section name
+                // only. List.Sort is unstable, so the order of keys within a section is not
+                // guaranteed to be kept.
+                return ((IniFileLine)x).Section.CompareTo(((IniFileLine)y).Section);
             }
         }
     }
