@@ -106,10 +106,9 @@ namespace Swiss
                 c.GetType().GetProperty("Text").SetValue(c, text, null);
                 Rectangle newBounds = ( Rectangle ) c.GetType().GetProperty("Bounds").GetValue(c, null);
 
-                Rectangle adjust = new Rectangle(
+                return new Rectangle(
                     newBounds.Left - bounds.Left, newBounds.Top - bounds.Top,
                     newBounds.Width - bounds.Width, newBounds.Height - bounds.Height);
-                return adjust;
             }
 
             /// <summary>
@@ -214,11 +213,10 @@ namespace Swiss
             get
             {
                 string AppDataBase = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                string AppName = Application.ProductName;
                 string AppDirName = Application.ProductName;
                 // If ProductName is empty, the last segment of the executable's folder path is
                 // used, passed through ChangeExtension.
-                if ( string.IsNullOrEmpty(AppName) )
+                if ( string.IsNullOrEmpty(AppDirName) )
                 {
                     string[] pathSegments = Path.GetDirectoryName(Application.ExecutablePath).Split(Path.DirectorySeparatorChar);
                     AppDirName = Path.ChangeExtension(pathSegments[pathSegments.Length - 1], "");
@@ -281,12 +279,12 @@ namespace Swiss
             {
                 // Both the full tag and the part before '-' are tried: "pt-BR" checks "pt-BR" and
                 // then "pt".
-                string ActiveLanguge = ActiveLanguage;
-                if ( ActiveLanguge.Contains('-') )
+                string NeutralLanguage = ActiveLanguage;
+                if ( NeutralLanguage.Contains('-') )
                 {
-                    ActiveLanguge = ActiveLanguge.Remove(ActiveLanguge.IndexOf('-'));
+                    NeutralLanguage = NeutralLanguage.Remove(NeutralLanguage.IndexOf('-'));
                 }
-                return (AvailableLanguages.ContainsKey(ActiveLanguage) || AvailableLanguages.ContainsKey(ActiveLanguge));
+                return (AvailableLanguages.ContainsKey(ActiveLanguage) || AvailableLanguages.ContainsKey(NeutralLanguage));
             }
         }
 
@@ -296,10 +294,10 @@ namespace Swiss
         {
             get
             {
-                string ActiveLanguge = ActiveLanguage;
-                if ( ActiveLanguge.Contains('-') )
+                string NeutralLanguage = ActiveLanguage;
+                if ( NeutralLanguage.Contains('-') )
                 {
-                    ActiveLanguge = ActiveLanguge.Remove(ActiveLanguge.IndexOf('-'));
+                    NeutralLanguage = NeutralLanguage.Remove(NeutralLanguage.IndexOf('-'));
                 }
                 // Returns the matching code, preferring the full tag, or "" when neither form is
                 // listed.
@@ -307,9 +305,9 @@ namespace Swiss
                 {
                     return ActiveLanguage;
                 }
-                else if ( AvailableLanguages.ContainsKey(ActiveLanguge) )
+                else if ( AvailableLanguages.ContainsKey(NeutralLanguage) )
                 {
-                    return ActiveLanguge;
+                    return NeutralLanguage;
                 }
                 else
                 {
@@ -429,12 +427,11 @@ namespace Swiss
         private static string GetResourceFileName(string TranslateTo)
         {
             // For example, "App.exe" and "de" give "<ResourcePath>\App.de.resource".
-            string fileName = Path.Combine(
+            return Path.Combine(
                 ResourcePath,
                 string.Format(CultureInfo.InvariantCulture, "{0}.{1}.resource",
                 Path.GetFileNameWithoutExtension(Application.ExecutablePath),
                 TranslateTo));
-            return fileName;
         }
 
         private static void SetAvailableLanguages()
@@ -455,10 +452,9 @@ namespace Swiss
             DataServiceQuery<Language> languagesForTranslateQuery = client.GetLanguagesForTranslation();
             // Execute runs a blocking network query, and any exception from it propagates to the
             // caller.
-            Language[] langsxlt = ( languagesForTranslateQuery.Execute() ).ToArray();
-            CultureInfo[] infos;
-            infos = CultureInfo.GetCultures(CultureTypes.NeutralCultures);
-            foreach ( Language OneLanguage in langsxlt )
+            Language[] languages = languagesForTranslateQuery.Execute().ToArray();
+            CultureInfo[] infos = CultureInfo.GetCultures(CultureTypes.NeutralCultures);
+            foreach ( Language OneLanguage in languages )
             {
                 bool found = false;
                 foreach ( CultureInfo info in infos )
@@ -616,10 +612,10 @@ namespace Swiss
             {
                 FieldInfo fi = Translation.GetType().GetFields()[i];
                 string GroupName = "None";
-                DescriptionAttribute[] c = ( DescriptionAttribute[] ) fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
-                if ( c.Length > 0 )
+                DescriptionAttribute[] descriptions = ( DescriptionAttribute[] ) fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
+                if ( descriptions.Length > 0 )
                 {
-                    GroupName = c[0].Description;
+                    GroupName = descriptions[0].Description;
                 }
                 else
                 {
@@ -633,10 +629,10 @@ namespace Swiss
             {
                 PropertyInfo pi = Translation.GetType().GetProperties()[i];
                 string GroupName = "None";
-                DescriptionAttribute[] c = ( DescriptionAttribute[] ) pi.GetCustomAttributes(typeof(DescriptionAttribute), false);
-                if ( c.Length > 0 )
+                DescriptionAttribute[] descriptions = ( DescriptionAttribute[] ) pi.GetCustomAttributes(typeof(DescriptionAttribute), false);
+                if ( descriptions.Length > 0 )
                 {
-                    GroupName = c[0].Description;
+                    GroupName = descriptions[0].Description;
                 }
                 else
                 {
@@ -665,12 +661,12 @@ namespace Swiss
                     string Value = ( string ) enumerator.Value;
 
                     string GroupName = "None";
-                    int c = TranslationView.Items.IndexOfKey(Key);
-                    if ( c == -1 )
+                    int index = TranslationView.Items.IndexOfKey(Key);
+                    if ( index == -1 )
                     {
-                        c = AddTranslationItem(Key, "**Error**", GroupName);
+                        index = AddTranslationItem(Key, "**Error**", GroupName);
                     }
-                    TranslationView.Items[c].SubItems[1].Text = Value;
+                    TranslationView.Items[index].SubItems[1].Text = Value;
                 }
                 reader.Close();
             }
@@ -692,12 +688,12 @@ namespace Swiss
                     string Value = ( string ) enumerator.Value;
 
                     string GroupName = "None";
-                    var c = TranslationView.Items.IndexOfKey(Key);
-                    if ( c == -1 )
+                    int index = TranslationView.Items.IndexOfKey(Key);
+                    if ( index == -1 )
                     {
-                        c = AddTranslationItem(Key, "**Error**", GroupName);
+                        index = AddTranslationItem(Key, "**Error**", GroupName);
                     }
-                    TranslationView.Items[c].SubItems[2].Text = Value;
+                    TranslationView.Items[index].SubItems[2].Text = Value;
                 }
                 reader.Close();
             }
