@@ -804,16 +804,16 @@ namespace Swiss
 
         private void textBox_KeyUp(object sender, KeyEventArgs e)
         {
-            switch ( e.KeyValue )
+            switch ( e.KeyCode )
             {
-                case 13://Keys.Enter:
+                case Keys.Enter:
                     HandleEndOfEdit();
                     e.Handled = true;
                     break;
 
                 // Tag is cleared before HandleEndOfEdit so the typed text is discarded rather than
                 // committed.
-                case 27://Keys.Escape:
+                case Keys.Escape:
                     textBox.Tag = null;
                     HandleEndOfEdit();
                     e.Handled = true;
