@@ -31,7 +31,7 @@ namespace Swiss {
 			return Decrypt(value, SandKs.CryptKey);
 		}
 		public string Decrypt(string value, int key) {
-			CheckSAltAndKeys();
+			CheckSaltAndKeys();
 			byte[] b = new byte[value.Length / 2];
 			for (int i = 0; i < value.Length / 2; i++) {
 				b[i] = Convert.ToByte(value.Substring(i * 2, 2), 16);
@@ -48,7 +48,7 @@ namespace Swiss {
 			Decrypt(value, SandKs.CryptKey, ref result);
 		}
 		public void Decrypt(string value, int key, ref byte[] result) {
-			CheckSAltAndKeys();
+			CheckSaltAndKeys();
 			byte[] bytes = new byte[value.Length / 2];
 			for (int i = 0; i < value.Length / 2; i++) {
 				bytes[i] = Convert.ToByte(value.Substring(i * 2, 2), 16);
@@ -66,11 +66,10 @@ namespace Swiss {
 		}
 
 		public string Encrypt(string value, int key) {
-			CheckSAltAndKeys();
+			CheckSaltAndKeys();
 			string result = "";
 			long salt = key;
-			string s = value;
-			foreach (char ch in s) {
+			foreach (char ch in value) {
 				result += EncryptChar((byte)ch, ref salt);
 			}
 			return result;
@@ -81,7 +80,7 @@ namespace Swiss {
 		}
 
 		public string Encrypt(byte[] value, int key) {
-			CheckSAltAndKeys();
+			CheckSaltAndKeys();
 			string result = "";
 			long salt = key;
 			foreach (byte ch in value) {
@@ -90,7 +89,7 @@ namespace Swiss {
 			return result;
 		}
 
-		internal void CheckSAltAndKeys() {
+		internal void CheckSaltAndKeys() {
 			System.Diagnostics.Debug.Assert(SandKs.CryptKey != 0, "CryptKey cannot be zero, please change this default value!");
 
 			System.Diagnostics.Debug.Assert(SandKs.C1 != 0, "C1 cannot be zero, please change this default value!");
