@@ -36,16 +36,12 @@ namespace Swiss
 
             #region Account Key
 
-            // Without an assigned key, a DummyAccountKey is installed and the language list is left
-            // empty rather than fetched.
+            // Without an assigned key, the language list is left empty rather than fetched, and a
+            // DummyAccountKey is installed afterwards.
+            SetAvailableLanguages();
             if ( AccountKey == null )
             {
                 AccountKey = new DummyAccountKey();
-                AvailableLanguages = new Dictionary<string, string>();
-            }
-            else
-            {
-                SetAvailableLanguages();
             }
 
             #endregion Account Key
@@ -444,7 +440,7 @@ namespace Swiss
             {
                 AvailableLanguages.Clear();
             }
-            // Without an assigned key the list stays empty, as in the dialog.
+            // Without an assigned key the list stays empty.
             if ( AccountKey == null ) return;
             TranslatorContainer client = new TranslatorContainer(serviceRootUri);
             // The account key is sent as both the user name and the password.
