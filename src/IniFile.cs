@@ -2063,9 +2063,10 @@ namespace Swiss
 #pragma warning restore CA1416 // This call site is reachable on all platforms. 'Registry.LocalMachine' is unsupported on: 'ios', 'maccatalyst', 'tvos'
 
             //must find a matching executable to continue
-            if (File.Exists(Path.Combine(AppDir, AppExe)))
+            string exePath = Path.Combine(AppDir, AppExe);
+            if (File.Exists(exePath))
             {
-                FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(Path.Combine(AppDir, AppExe));
+                FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(exePath);
 
                 //get the guid from the product version
                 Guid md5Guid = _Md5Guid($"{fvi.ProductMajorPart}.{fvi.ProductMinorPart}.{fvi.ProductBuildPart}");
